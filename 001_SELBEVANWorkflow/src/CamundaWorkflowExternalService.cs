@@ -1,6 +1,5 @@
 using Camunda.Api.Client;
 using Camunda.Api.Client.ExternalTask;
-using Camunda.Api.Client.History;
 using Camunda.Api.Client.Message;
 using Camunda.Api.Client.ProcessDefinition;
 using Camunda.Api.Client.ProcessInstance;

@@ -125,12 +125,12 @@ namespace SELBEVAN.Workflow.TaskWorker
 
                         _logger.LogTrace("Reading external tasks from workflow engine.");
 
-                        // Tenant codes are passed as workers and registered handler type names as
+                        // Tenant codes are passed as tenants and registered handler type names as
                         // topics, so a topic name has to match a handler class name exactly.
                         var externalTasks = await _externalTaskService.GetExternalTasks(
-                            workers: _tenants.Tenants,
+                            tenants: _tenants.Tenants,
                             topics: _taskCollection.Types.Select(t => t.Name).ToList(),
-                            count: _settings.DefaultFetchCount);
+                            fetchCount: _settings.DefaultFetchCount);
 
                         if (!externalTasks.Any())
                         {
