@@ -531,9 +531,7 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
             return (long)_settings.DefaultLockDuration.TotalMilliseconds;
         }
 
-        // A configured duration is converted to milliseconds through int, so values above about
-        // 24.8 days overflow.
-        return (int)value.TotalMilliseconds;
+        return (long)value.TotalMilliseconds;
     }
 
     /// <summary>
@@ -594,13 +592,13 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
             var groupTasks = await GetUserTasksByUserGroups(candidateGroups, tenantId);
             if (groupTasks != null)
             {
-                // Tasks found by both user and group appear twice, and group tasks carry no form
-                // key.
+                // Tasks found by both user and group appear twice.
                 userTasks.AddRange(groupTasks.Select(t => new UserTask()
                 {
                     Id = t.Id,
                     Name = t.Name,
-                    ProcessId = t.ProcessInstanceId
+                    ProcessId = t.ProcessInstanceId,
+                    FormKey = t.FormKey
                 }).ToList());
             }
 

@@ -7,9 +7,11 @@ using System.Text.Json.Serialization;
 using System.Xml;
 using System.Xml.Linq;
 using Camunda.Api.Client;
+using Camunda.Api.Client.ExternalTask;
 using Camunda.Api.Client.Message;
 using Camunda.Api.Client.ProcessDefinition;
 using Camunda.Api.Client.ProcessInstance;
+using Camunda.Api.Client.UserTask;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.ConfigureHttpJsonOptions(options =>
@@ -165,7 +167,113 @@ api.MapPost("/message", (CorrelationMessage message) =>
     }
 });
 
+api.MapPost("/external-task/fetchAndLock", (FetchExternalTasks fetch) =>
+{
+    var now = DateTime.UtcNow;
+    var locked = new List<LockedExternalTask>();
+    lock (gate)
+    {
+        foreach (var topic in fetch.Topics)
+        {
+            foreach (var task in externalTasks.Where(t => t.Topic == topic.TopicName && t.LockExpiration <= now
+                && (topic.TenantIds.Count == 0 || topic.TenantIds.Contains(t.Instance.TenantId)))
+                .Take(fetch.MaxTasks - locked.Count).ToList())
+            {
+                task.WorkerId = fetch.WorkerId;
+                task.LockExpiration = now.AddMilliseconds(topic.LockDuration);
+                locked.Add(new LockedExternalTask
+                {
+                    Id = task.Id,
+                    TopicName = task.Topic,
+                    ProcessInstanceId = task.Instance.Id,
+                    ProcessDefinitionId = task.Instance.DefinitionId,
+                    ProcessDefinitionKey = task.Instance.Definition.Key,
+                    BusinessKey = task.Instance.BusinessKey,
+                    TenantId = task.Instance.TenantId,
+                    Variables = new Dictionary<string, VariableValue>(task.Instance.Variables)
+                });
+            }
+        }
+    }
+
+    return locked;
+});
+
+api.MapPost("/external-task/{id}/complete", (string id, CompleteExternalTask complete) =>
+{
+    lock (gate)
+    {
+        var task = externalTasks.SingleOrDefault(t => t.Id == id);
+        if (task == null)
+        {
+            return NotFound("external task", id);
+        }
+
+        if (task.WorkerId != complete.WorkerId)
+        {
+            return Error(500, $"External task '{id}' is not locked by worker '{complete.WorkerId}'");
+        }
+
+        Write(task.Instance, complete.Variables);
+        externalTasks.Remove(task);
+        return Results.NoContent();
+    }
+});
+
+api.MapPost("/task", (TaskQuery query) =>
+{
+    lock (gate)
+    {
+        return userTasks.Where(t => (query.CandidateUser == null || t.Model.CandidateUsers.Contains(query.CandidateUser))
+            && (query.CandidateGroups.Count == 0 || t.Model.CandidateGroups.Intersect(query.CandidateGroups).Any())
+            && (query.TenantIds.Count == 0 || query.TenantIds.Contains(t.Instance.TenantId)))
+            .Select(Info).ToList();
+    }
+});
+
+api.MapGet("/task/{id}", (string id) =>
+{
+    lock (gate)
+    {
+        var task = userTasks.SingleOrDefault(t => t.Id == id);
+        return task == null ? NotFound("task", id) : Results.Json(Info(task));
+    }
+});
+
+api.MapGet("/task/{id}/variables", (string id) =>
+{
+    lock (gate)
+    {
+        var task = userTasks.SingleOrDefault(t => t.Id == id);
+        return task == null ? NotFound("task", id) : Results.Json(task.Instance.Variables);
+    }
+});
+
+api.MapPost("/task/{id}/complete", (string id, CompleteTask complete) =>
+{
+    lock (gate)
+    {
+        var task = userTasks.SingleOrDefault(t => t.Id == id);
+        if (task == null)
+        {
+            return NotFound("task", id);
+        }
+
+        Write(task.Instance, complete.Variables);
+        userTasks.Remove(task);
+        return Results.NoContent();
+    }
+});
+
 app.Run();
+
+static UserTaskInfo Info(OpenUserTask task) => new()
+{
+    Id = task.Id,
+    Name = task.Model.Name,
+    ProcessInstanceId = task.Instance.Id,
+    FormKey = task.Model.FormKey
+};
 
 static IEnumerable<XElement> Elements(XElement parent, string localName) =>
     parent.Descendants().Where(e => e.Name.LocalName == localName);
