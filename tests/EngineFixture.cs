@@ -90,6 +90,8 @@ public abstract class EngineTests(EngineFixture engine, params (string Key, stri
 {
     protected readonly string Tenant = Guid.NewGuid().ToString("N");
 
+    protected EngineFixture Engine { get; } = engine;
+
     protected IServiceProvider Services { get; } =
         new ServiceCollection().AddLogging().AddCamundaWorkflow(engine.Configuration(settings)).BuildServiceProvider();
 

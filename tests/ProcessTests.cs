@@ -8,8 +8,6 @@ namespace SELBEVAN.Workflow.Tests;
 
 public class ProcessTests(EngineFixture engine) : EngineTests(engine)
 {
-    private readonly EngineFixture _engine = engine;
-
     [Fact]
     public async Task CreateDeployment_and_GetProcessDefinition_read_back_the_deployed_process()
     {
@@ -138,7 +136,7 @@ public class ProcessTests(EngineFixture engine) : EngineTests(engine)
     [Fact]
     public void AddCamundaWorkflow_registers_nothing_when_disabled()
     {
-        var services = new ServiceCollection().AddCamundaWorkflow(_engine.Configuration(("Camunda:IsEnabled", "false")));
+        var services = new ServiceCollection().AddCamundaWorkflow(Engine.Configuration(("Camunda:IsEnabled", "false")));
 
         Assert.Empty(services);
     }

@@ -8,8 +8,6 @@ namespace SELBEVAN.Workflow.Tests;
 
 public class TaskTests(EngineFixture engine) : EngineTests(engine)
 {
-    private readonly EngineFixture _engine = engine;
-
     private IWorkflowExternalTaskService ExternalTasks => Services.GetRequiredService<IWorkflowExternalTaskService>();
 
     private IWorkflowUserTaskService UserTasks => Services.GetRequiredService<IWorkflowUserTaskService>();
@@ -18,7 +16,7 @@ public class TaskTests(EngineFixture engine) : EngineTests(engine)
     public async Task GetExternalTasks_locks_each_topic_for_its_configured_duration_or_the_default()
     {
         var sent = new List<string>();
-        var services = new ServiceCollection().AddLogging().AddCamundaWorkflow(_engine.Configuration(
+        var services = new ServiceCollection().AddLogging().AddCamundaWorkflow(Engine.Configuration(
             ("Camunda:TopicLockDuration:Short", "00:00:01"), ("Camunda:TopicLockDuration:Long", "30.00:00:00")));
         services.AddHttpClient("CamundaClient").AddHttpMessageHandler(() => new Recorder(sent));
         var externalTasks = services.BuildServiceProvider().GetRequiredService<IWorkflowExternalTaskService>();

@@ -11,13 +11,11 @@ namespace SELBEVAN.Workflow.Tests;
 
 public class WorkerTests(EngineFixture engine) : EngineTests(engine)
 {
-    private readonly EngineFixture _engine = engine;
-
     [Fact]
     public async Task Hosted_worker_hands_the_task_to_the_handler_of_its_topic_and_completes_it_until_stopped()
     {
         var services = new ServiceCollection().AddLogging();
-        services.RegisterCamundaExternalTaskWorker(_engine.Configuration()).Register<Doubler>();
+        services.RegisterCamundaExternalTaskWorker(Engine.Configuration()).Register<Doubler>();
         services.AddSingleton<Doubler>();
         var provider = services.BuildServiceProvider();
         provider.GetRequiredService<WorkflowTenants>().Tenants.Add(Tenant);
