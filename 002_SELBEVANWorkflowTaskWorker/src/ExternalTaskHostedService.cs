@@ -174,8 +174,11 @@ namespace SELBEVAN.Workflow.TaskWorker
                                 _logger.LogTrace("External task {topic} with id {id} was processed without errors.", externalTask.TopicName, externalTask.Id);
 
                                 // Completion is sent only after Handle succeeds; a failed task is
-                                // only logged and not completed.
-                                await _externalTaskService.CompleteExternalTask(externalTask.Id, result);
+                                // only logged and not completed, and so is a refused completion.
+                                if (!await _externalTaskService.CompleteExternalTask(externalTask.Id, result))
+                                {
+                                    throw new InvalidOperationException($"Unable to complete task {externalTask.Id}.");
+                                }
 
                                 _logger.LogTrace("Task {topic} with id {id} was completed.", externalTask.TopicName, externalTask.Id);
                             }
