@@ -30,7 +30,7 @@ namespace SELBEVAN.Workflow.TaskWorker
         /// Private source, separate from the host's stop token, so the loop is cancelled only from
         /// StopAsync.
         /// </summary>
-        private readonly CancellationTokenSource _cancellationToken;
+        private readonly CancellationTokenSource _cancellationTokenSource;
 
         private Task _executionTask;
 
@@ -49,7 +49,7 @@ namespace SELBEVAN.Workflow.TaskWorker
             _logger = logger;
 
             _settings = settings.Value;
-            _cancellationToken = new CancellationTokenSource();
+            _cancellationTokenSource = new CancellationTokenSource();
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace SELBEVAN.Workflow.TaskWorker
         {
             // The loop runs in the background; StartAsync returns as soon as DoWork reaches its
             // first real await, so host startup is not blocked.
-            _executionTask = DoWork(_cancellationToken.Token);
+            _executionTask = DoWork(_cancellationTokenSource.Token);
             _logger.LogInformation("Workflow external task worker started.");
 
             // If DoWork finished or faulted synchronously, hand that task back so the host sees
@@ -92,7 +92,7 @@ namespace SELBEVAN.Workflow.TaskWorker
             {
                 // The finally block makes sure the wait below happens even if Cancel throws from a
                 // registered callback.
-                _cancellationToken.Cancel();
+                _cancellationTokenSource.Cancel();
             }
             finally
             {
@@ -165,7 +165,7 @@ namespace SELBEVAN.Workflow.TaskWorker
                                         Variables = externalTask.Variables
                                             .ToDictionary(
                                                 keySelector: pairs => pairs.Key,
-                                                elementSelector: pairs => (object)pairs.Value.Value),
+                                                elementSelector: pairs => pairs.Value.Value),
                                         DefinitionId = externalTask.ProcessDefinitionId,
                                         DefinitionKey = externalTask.ProcessDefinitionKey,
                                         TenantId = externalTask.TenantId
