@@ -70,17 +70,17 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
                     $"Process definition \"{processDefinition.Key}\" ({tenant}) with version \"{processDefinition.Version}\"/\"{processDefinition.VersionTag}\" not found");
             }
 
-            var variable = new StartProcessInstance
+            var startProcessInstance = new StartProcessInstance
                 {
                     BusinessKey = businessKey
                 };
 
             // Each key is copied into the start payload in dictionary order; a null variables
             // dictionary throws here and yields null.
-            variable = variables.Keys.Aggregate(variable, (current, variableKey) =>
+            startProcessInstance = variables.Keys.Aggregate(startProcessInstance, (current, variableKey) =>
                                      current.SetVariable(variableKey, variables[variableKey]));
 
-            var data =  await _client.ProcessDefinitions[definition.Id].StartProcessInstance(variable);
+            var data =  await _client.ProcessDefinitions[definition.Id].StartProcessInstance(startProcessInstance);
 
             // An engine reply with no id is treated as a failed start even though the HTTP call
             // itself succeeded.
@@ -461,21 +461,16 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
                 throw new InvalidOperationException("Empty tenant list");
             }
             
-            var externalTasks = new FetchExternalTasks
+            var fetchExternalTasks = new FetchExternalTasks
                 {
                     WorkerId = _settings.WorkerId, MaxTasks = fetchCount == 0 ? _settings.DefaultFetchCount : fetchCount, 
-                    Topics = topics.Select(t =>
-                    {
-                        var externalTask = new FetchExternalTaskTopic(t, GetTopicLockTime(t))
+                    Topics = topics.Select(t => new FetchExternalTaskTopic(t, GetTopicLockTime(t))
                         {
                             TenantIds = tenants.ToList()
-                        };
-
-                        return externalTask;
-                    }).ToList()
+                        }).ToList()
                 };
 
-            return await _client.ExternalTasks.FetchAndLock(externalTasks);
+            return await _client.ExternalTasks.FetchAndLock(fetchExternalTasks);
         }
         catch (Exception e)
         {
@@ -546,7 +541,7 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
             // process.
             var variables = await _client.UserTasks[taskId].Variables.GetAll(false);
             
-            return variables.ToDictionary(key => key.Key, value => value.Value.Value);
+            return variables.ToDictionary(pairs => pairs.Key, pairs => pairs.Value.Value);
         }
         catch (Exception e)
         {
@@ -569,7 +564,7 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
             
             if (!string.IsNullOrWhiteSpace(candidateUser))
             {
-                var candidateUserTasks = await GetUserTaskByUser(candidateUser, tenantId);
+                var candidateUserTasks = await GetUserTasksByUser(candidateUser, tenantId);
                 if (candidateUserTasks != null)
                 {
                     userTasks.AddRange(candidateUserTasks.Select(t => new UserTask
@@ -640,7 +635,7 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
     /// </summary>
     /// <param name="candidateUser">Логин пользователя</param>
     /// <param name="tenantId">Домен подразделения</param>
-    private async Task<List<Camunda.Api.Client.UserTask.UserTaskInfo>> GetUserTaskByUser(string candidateUser, string tenantId)
+    private async Task<List<Camunda.Api.Client.UserTask.UserTaskInfo>> GetUserTasksByUser(string candidateUser, string tenantId)
     {
         try
         {
@@ -653,9 +648,7 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
             // A null or blank tenant is still added as a filter value.
             query.TenantIds.Add(tenantId);
             
-            var result = await _client.UserTasks.Query(query).List();
-
-            return result;
+            return await _client.UserTasks.Query(query).List();
         }
         catch (Exception e)
         {
@@ -681,9 +674,7 @@ public class CamundaWorkflowExternalService : IWorkflowProcessService, IWorkflow
             
             query.TenantIds.Add(tenantId);
             
-            var result = await _client.UserTasks.Query(query).List();
-
-            return result;
+            return await _client.UserTasks.Query(query).List();
         }
         catch (Exception e)
         {
